@@ -1,0 +1,9 @@
+namespace Relativity.RSMF
+{
+    internal class RSMFLibraryUtilities
+    {
+        public RSMFLibraryUtilities ()
+        {
+        }
+    }
+}
