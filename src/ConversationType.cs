@@ -1,0 +1,11 @@
+namespace Relativity.RSMF
+{
+    /// <summary>
+    /// Conversation types as the manifest names them.
+    /// </summary>
+    internal enum ConversationType
+    {
+        channel,
+        direct
+    }
+}
