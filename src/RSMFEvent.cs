@@ -121,6 +121,7 @@ namespace Relativity.RSMF
         /// </summary>
         private List<RSMFReadReceipt> _ReadReceiptList = null;
 
+        [JsonProperty(PropertyName = "read_receipts")]
         public IReadOnlyList<RSMFReadReceipt> readReceipts
         {
             get

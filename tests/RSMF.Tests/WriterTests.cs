@@ -39,6 +39,25 @@ namespace Relativity.RSMF.Tests
         }
 
         [Fact]
+        public void ReadReceipts_ReadBackAsWritten()
+        {
+            var evt = new RSMFEvent(EventType.message, "P1", Sample.Start, "C1");
+            evt.AddReadReceipt(new RSMFReadReceipt("P2", Sample.Start.AddMinutes(1), ReadReceiptAction.read));
+            var stream = new MemoryStream();
+            using (IRSMFWriter writer = Sample.Factory.CreateRSMFWriter(stream))
+            {
+                writer.AddEvents(new List<RSMFEvent> { evt });
+                writer.CreateRSMFFile();
+            }
+
+            using (IRSMFReader reader = Sample.Factory.CreateRSMFReader(stream))
+            {
+                RSMFReadReceipt receipt = reader.GetRSMFEvents().Single().readReceipts.Single();
+                Assert.Equal(("P2", "read", Sample.Start.AddMinutes(1)), (receipt.participant, receipt.action, receipt.timestamp.Value));
+            }
+        }
+
+        [Fact]
         public void CreateRSMFFile_WithoutEvents_RaisesRSMFEmptyFileException()
         {
             using (IRSMFWriter writer = Sample.Factory.CreateRSMFWriter(new MemoryStream()))
