@@ -81,7 +81,7 @@ namespace Relativity.RSMF
                 }
 
                 // No terminator in this chunk, so all of it belongs to the line.
-                if (bytebuf.Length == i)
+                if (!foundMatch)
                     eol = bytebuf.Length;
 
                 // Rewinds past the unused bytes; e.g. 120 bytes read with the end found at i=10

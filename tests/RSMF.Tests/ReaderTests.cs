@@ -87,6 +87,19 @@ namespace Relativity.RSMF.Tests
             }
         }
 
+        [Fact]
+        public void ReadLine_LeavesTheLineEndOutWhereItClosesAChunk()
+        {
+            // 118 characters and CRLF fill the 120-byte chunk; the next two lines are chunks of
+            // their own.
+            var stream = new RSMFStream(new MemoryStream(Encoding.ASCII.GetBytes(new string('x', 118) + "\r\ny\r\nz\n")));
+
+            Assert.Equal(new string('x', 118), stream.ReadLine());
+            Assert.Equal("y", stream.ReadLine());
+            Assert.Equal("z", stream.ReadLine());
+            Assert.Null(stream.ReadLine());
+        }
+
         private static void AssertSampleManifest(List<RSMFParticipant> participants, List<RSMFConversation> conversations, List<RSMFEvent> events)
         {
             Assert.Equal(new[] { "P1", "P2", "P3" }, participants.Select(p => p.id));
