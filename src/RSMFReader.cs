@@ -235,7 +235,7 @@ namespace Relativity.RSMF
 		public List<IAttachmentInformation> GetAttachmentList()
 		{
 			// Once finished, the list is cached. Nothing rewinds the stream to read it again.
-			if (_State == ParserState.FinishedEMLAttachments)
+			if (_State >= ParserState.FinishedEMLAttachments)
 				return this._EMLAttachmentsList;
 
 			if (_State == ParserState.Open)

@@ -100,6 +100,17 @@ namespace Relativity.RSMF.Tests
             Assert.Null(stream.ReadLine());
         }
 
+        [Fact]
+        public void GetAttachmentList_AfterTheZipIsRead_ReturnsThePartsAlreadyRead()
+        {
+            using (IRSMFReader reader = Sample.Factory.CreateRSMFReader(Sample.Write()))
+            {
+                reader.GetZipAttachmentList();
+
+                Assert.Equal(new[] { null, "rsmf.zip" }, reader.GetAttachmentList().Select(p => p.Filename));
+            }
+        }
+
         private static void AssertSampleManifest(List<RSMFParticipant> participants, List<RSMFConversation> conversations, List<RSMFEvent> events)
         {
             Assert.Equal(new[] { "P1", "P2", "P3" }, participants.Select(p => p.id));
