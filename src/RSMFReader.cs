@@ -101,7 +101,7 @@ namespace Relativity.RSMF
 					if (beginquotepos > 0) {
 						int endquotepos = hdr.IndexOf('\"', beginquotepos) - 1;
 
-						if (endquotepos > beginquotepos)
+						if (endquotepos >= beginquotepos)
 							_BoundaryLimiter = hdr.Substring(beginquotepos, endquotepos - beginquotepos + 1);
 						else
 							throw new RSMFLibraryException("The boundary parameter of a content-type header in the rsmf file does not contain a closing double quote character.");

@@ -111,6 +111,18 @@ namespace Relativity.RSMF.Tests
             }
         }
 
+        [Fact]
+        public void OneCharacterQuotedBoundary_ListsThePartsAndReadsTheManifest()
+        {
+            string text = Encoding.ASCII.GetString(Sample.Write().ToArray());
+            string boundary = text.Split("boundary=\"")[1].Split('"')[0];
+            using (IRSMFReader reader = Sample.Factory.CreateRSMFReader(new MemoryStream(Encoding.ASCII.GetBytes(text.Replace(boundary, "_")))))
+            {
+                Assert.Equal(new[] { null, "rsmf.zip" }, reader.GetAttachmentList().Select(p => p.Filename));
+                Assert.Equal(3, reader.GetRSMFEvents().Count);
+            }
+        }
+
         private static void AssertSampleManifest(List<RSMFParticipant> participants, List<RSMFConversation> conversations, List<RSMFEvent> events)
         {
             Assert.Equal(new[] { "P1", "P2", "P3" }, participants.Select(p => p.id));
@@ -170,6 +182,7 @@ namespace Relativity.RSMF.Tests
             yield return new object[] { "No rsmf_manifest.json", root.Concat(Part(zip, "base64", rsmfZip, ZipOf(null))).Concat(end) };
             yield return new object[] { "Failed to parse events", root.Concat(Part(zip, "base64", rsmfZip, ZipOf("{\"participants\":[]}"))).Concat(end) };
             yield return new object[] { "The boundary parameter", new[] { "Content-Type: multipart/mixed; boundary=\"XYZ", "" }.Concat(Part(zip, "base64", rsmfZip, "AQID")).Concat(end) };
+            yield return new object[] { "The boundary parameter", new[] { "Content-Type: multipart/mixed; boundary=\"\"", "" }.Concat(Part(zip, "base64", rsmfZip, "AQID")).Concat(end) };
             yield return new object[] { "The filename parameter", root.Concat(Part(zip, "base64", "attachment; filename=\"rsmf.zip", "AQID")).Concat(end) };
             yield return new object[] { "Expected --XYZ before end", root.Concat(Part(zip, "base64", rsmfZip, "AQID")) };
             yield return new object[] { "a line greater than 76", root.Concat(Part(zip, "base64", rsmfZip, new string('A', 80))).Concat(end) };
