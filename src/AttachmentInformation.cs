@@ -57,8 +57,7 @@ namespace Relativity.RSMF
             }
             if (hdr.ContainsKey("content-transfer-encoding"))
             {
-                string transfer_encoding_hdr = hdr["content-transfer-encoding"];
-                // Uses a case-sensitive substring test, so "BASE64" does not match.
+                string transfer_encoding_hdr = hdr["content-transfer-encoding"].ToLower();
                 if (transfer_encoding_hdr.Contains("base64"))
                     IsBase64Encoded = true;
                 else if (transfer_encoding_hdr.Contains("quoted-printable"))

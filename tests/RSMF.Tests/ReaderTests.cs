@@ -32,7 +32,7 @@ namespace Relativity.RSMF.Tests
                 "Hello=20world",
                 "--XYZ",
                 "Content-Type: image/jpg",
-                "Content-Transfer-Encoding: base64",
+                "Content-Transfer-Encoding: BASE64",
                 "Content-Disposition: attachment; filename=\"pic.jpg\"",
                 "",
                 "AQID",
