@@ -98,7 +98,7 @@ namespace Relativity.RSMF
 				if (tpos != -1) {
 					// Get the adjusted beginning boundary string
 					int beginquotepos = hdr.IndexOf('\"', tpos) + 1;
-					if (beginquotepos > 0) {
+					if (beginquotepos == tpos + "boundary=".Length + 1) {
 						int endquotepos = hdr.IndexOf('\"', beginquotepos) - 1;
 
 						if (endquotepos >= beginquotepos)
@@ -107,9 +107,8 @@ namespace Relativity.RSMF
 							throw new RSMFLibraryException("The boundary parameter of a content-type header in the rsmf file does not contain a closing double quote character.");
 					}
 					else {
-						// An unquoted boundary takes the rest of the header, including any
-						// parameters that follow it.
-						_BoundaryLimiter = hdr.Substring(tpos + "boundary=".Length);
+						// An unquoted boundary ends where the next parameter begins.
+						_BoundaryLimiter = hdr.Substring(tpos + "boundary=".Length).Split(';')[0].Trim();
 					}
 				}
 			}

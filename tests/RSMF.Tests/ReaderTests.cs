@@ -23,7 +23,7 @@ namespace Relativity.RSMF.Tests
                 "X-RSMF-Participants: " + Encoded("Zoë"),
                 "Subject: a folded",
                 "\tsubject",
-                "Content-Type: multipart/mixed; boundary=\"XYZ\"",
+                "Content-Type: multipart/mixed; boundary=XYZ; type=\"text/plain\"",
                 "",
                 "--XYZ",
                 "Content-Type: text/plain",
