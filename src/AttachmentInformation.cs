@@ -70,10 +70,9 @@ namespace Relativity.RSMF
                 int posf = content_disposition_hdr.IndexOf("filename=");
                 if (posf != -1)
                 {
-                    // The search starts at "filename=", so a quote earlier in the header is
-                    // ignored.
+                    // Only a quote right after "filename=" opens a quoted name.
                     int firstq = content_disposition_hdr.IndexOf("\"", posf);
-                    if (firstq != -1)
+                    if (firstq == posf + "filename=".Length)
                     {
                         int secondq = content_disposition_hdr.IndexOf("\"", firstq + 1);
                         if (secondq == -1)
@@ -82,7 +81,7 @@ namespace Relativity.RSMF
                         this.Filename = content_disposition_hdr.Substring(firstq + 1, secondq - firstq - 1);
                     }
                     else
-                        this.Filename = content_disposition_hdr.Substring(posf + "filename=".Length);
+                        this.Filename = content_disposition_hdr.Substring(posf + "filename=".Length).Split(';')[0].Trim();
                 }
             }
         }

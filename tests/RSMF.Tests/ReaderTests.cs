@@ -38,7 +38,7 @@ namespace Relativity.RSMF.Tests
                 "AQID",
                 "--XYZ",
                 "Content-Type: text/plain",
-                "Content-Disposition: attachment; filename=note.txt",
+                "Content-Disposition: attachment; filename=note.txt; size=10",
                 "",
                 "plain text",
                 "--XYZ--");
