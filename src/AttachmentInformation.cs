@@ -37,7 +37,7 @@ namespace Relativity.RSMF
                 // first token.
                 var ctt = content_type_hdr.Split(new char[] { ' ', ';', ':', '\"' }, StringSplitOptions.RemoveEmptyEntries);
                 var content_type = new List<string>(ctt);
-                // Only these three media types are recognized; anything else, such as image/png,
+                // Only these media types are recognized; anything else, such as image/png,
                 // becomes unknown.
                 switch (content_type[0].ToLower())
                 {
@@ -45,6 +45,7 @@ namespace Relativity.RSMF
                         ContentType = RSMFChoices.ContentTypeChoices.text;
                         break;
                     case "image/jpg":
+                    case "image/jpeg":
                         ContentType = RSMFChoices.ContentTypeChoices.image;
                         break;
                     case "application/zip":
