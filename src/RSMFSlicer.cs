@@ -83,7 +83,7 @@ namespace Relativity.RSMF
 				conversationsToInclude = new HashSet<string>();
 				participantsInConversations = new Dictionary<string, HashSet<string>>();
 
-				ReadRSFMFile();
+				ReadRSMFFile();
 				DoSliceActions(EventIndexes, Options);
 				CreateNewRSMFFromSliceData(Options);
 				result.Result = true;
@@ -146,7 +146,7 @@ namespace Relativity.RSMF
 			}
 		}
 
-		private void ReadRSFMFile()
+		private void ReadRSMFFile()
 		{
 			try
 			{
