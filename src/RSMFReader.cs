@@ -224,7 +224,7 @@ namespace Relativity.RSMF
 				_Stream?.Close();
 		}
 
-		#region IRSMFRsmfReader Interface
+		#region IRSMFReader Interface
 
 
 		/// <summary>
@@ -462,7 +462,7 @@ namespace Relativity.RSMF
 	#endregion
 
 
-			#region IRSMFRsmfReader Interface
+			#region IRSMFReader Interface
 
 			/// <summary>
 			/// Returns a list of all attachments contained within the rsmf.zip.  The
